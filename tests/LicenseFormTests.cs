@@ -1,9 +1,6 @@
 using System.IO;
 using Xunit;
 
-// Under Mono, opening the X display while other tests run on other threads fails now and then.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace GalroTec.Tests;
 
 public class LicenseFormTests
