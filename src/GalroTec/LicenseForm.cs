@@ -11,7 +11,7 @@ namespace GalroTec;
 public sealed class LicenseForm : Form
 {
     internal readonly Label stateLabel = new() { Dock = DockStyle.Top, Height = 60 };
-    internal readonly TextBox keyBox = new() { Dock = DockStyle.Fill, Multiline = true, ScrollBars = ScrollBars.Vertical };
+    private readonly TextBox keyBox = new() { Dock = DockStyle.Fill, Multiline = true, ScrollBars = ScrollBars.Vertical };
     internal readonly Button activateButton = new() { Dock = DockStyle.Bottom, Text = "Ativar" };
 
     public LicenseForm(string licensePath, string publicKey)
