@@ -9,7 +9,7 @@ namespace GalroTec
     /// <param name="message">Mensagem descritiva do estado.</param>
     /// <param name="customer">Nome do cliente licenciado.</param>
     /// <param name="expires">Data de expiracao, quando conhecida.</param>
-    /// <param name="grace">Indica se a licenca esta em tolerancia offline.</param>
+    /// <param name="grace">Indica se a licenca venceu e esta no prazo de tolerancia.</param>
     /// <param name="perpetual">Indica se a licenca e perpetua.</param>
     public sealed record LicenseState(
         bool ok,
